@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.Rendering;
-using UnityEngine.Rendering.Universal;
+using UnityEngine.Rendering.PostProcessing;
 
 namespace SCPE
 {
@@ -9,8 +9,15 @@ namespace SCPE
     /// </summary>
     public class PostProcessEffectSettings : ScriptableObject
     {
+        public BoolParameter enabled = new() { value = true };
+
         public PostProcessEffectSettings()
         {
+        }
+
+        public virtual bool IsEnabledAndSupported(PostProcessRenderContext context)
+        {
+            return enabled.value;
         }
     }
 }
