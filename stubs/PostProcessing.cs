@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering.PostProcessing
 {
-	public enum PostProcessEvent { BeforeTransparent, BeforeStack, AfterStack }
+	public enum PostProcessEvent { AfterStack }
 
 	// Names the renderer that the stack creates for an effect, and when it runs.
 	[AttributeUsage(AttributeTargets.Class)]
