@@ -7,17 +7,10 @@ namespace SCPE
     /// <summary>
     /// ScriptableObject base, so derived settings can be saved as project assets.
     /// </summary>
-    public class PostProcessEffectSettings : ScriptableObject
+    public class PostProcessEffectSettings : UnityEngine.Rendering.PostProcessing.PostProcessEffectSettings
     {
-        public BoolParameter enabled = new() { value = true };
-
         public PostProcessEffectSettings()
         {
-        }
-
-        public virtual bool IsEnabledAndSupported(PostProcessRenderContext context)
-        {
-            return enabled.value;
         }
     }
 }

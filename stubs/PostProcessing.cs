@@ -54,7 +54,18 @@ namespace UnityEngine.Rendering.PostProcessing
 		public RenderTargetIdentifier destination;
 	}
 
-	public abstract class PostProcessEffectRenderer<T>
+	// The base that the stack knows effect settings by; an asset, so a ScriptableObject.
+	public class PostProcessEffectSettings : ScriptableObject
+	{
+		public BoolParameter enabled = new() { value = true };
+
+		public virtual bool IsEnabledAndSupported(PostProcessRenderContext context)
+		{
+			return enabled.value;
+		}
+	}
+
+	public abstract class PostProcessEffectRenderer<T> where T : PostProcessEffectSettings
 	{
 		public T settings;
 
