@@ -89,27 +89,27 @@ namespace SCPE
 			if (cam.stereoEnabled)
 			{
 				var leftProj = GL.GetGPUProjectionMatrix(cam.GetStereoProjectionMatrix(Camera.StereoscopicEye.Left), renderIntoTexture: true);
-				var screenFromViewLeft = leftProj.inverse;
+				var viewFromScreenLeft = leftProj.inverse;
 				// Flipping m11 turns the y axis over so that screen-space y matches the texture
 				// orientation used when rendering into a texture.
-				screenFromViewLeft.m11 *= -1;
-				mpb.SetMatrix(LeftViewFromScreen, screenFromViewLeft);
+				viewFromScreenLeft.m11 *= -1;
+				mpb.SetMatrix(LeftViewFromScreen, viewFromScreenLeft);
 				mpb.SetMatrix(LeftWorldFromView, cam.GetStereoViewMatrix(Camera.StereoscopicEye.Left).inverse);
 
 				var rightProj = GL.GetGPUProjectionMatrix(cam.GetStereoProjectionMatrix(Camera.StereoscopicEye.Right), renderIntoTexture: true);
-				var screenFromViewRight = rightProj.inverse;
-				screenFromViewRight.m11 *= -1;
-				mpb.SetMatrix(RightViewFromScreen, screenFromViewRight);
+				var viewFromScreenRight = rightProj.inverse;
+				viewFromScreenRight.m11 *= -1;
+				mpb.SetMatrix(RightViewFromScreen, viewFromScreenRight);
 				mpb.SetMatrix(RightWorldFromView, cam.GetStereoViewMatrix(Camera.StereoscopicEye.Right).inverse);
 			}
 			else
 			{
 				var proj = GL.GetGPUProjectionMatrix(cam.projectionMatrix, renderIntoTexture: true);
-				var screenFromView = proj.inverse;
-				screenFromView.m11 *= -1;
+				var viewFromScreen = proj.inverse;
+				viewFromScreen.m11 *= -1;
 				// Mono rendering reuses the Left slots, so the shader reads one set of matrix
 				// names in both modes.
-				mpb.SetMatrix(LeftViewFromScreen, screenFromView);
+				mpb.SetMatrix(LeftViewFromScreen, viewFromScreen);
 				mpb.SetMatrix(LeftWorldFromView, cam.cameraToWorldMatrix);
             }
 		}
