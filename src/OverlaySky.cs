@@ -21,7 +21,7 @@ namespace SCPE
 		/// <summary>
 		/// Default remap is (0, 8, 0.5, 0); the shader reads it as _DirLightRemap.
 		/// </summary>
-		public Vector4Parameter lightRemap = new() { value = new Vector4(0f, 8f, 1f * 0.5f, 0f) };
+		public Vector4Parameter lightRemap = new() { value = new Vector4(0f, 8f, 0.5f, 0f) };
 
 		public override bool IsEnabledAndSupported(PostProcessRenderContext context)
 		{
@@ -47,11 +47,10 @@ namespace SCPE
 		public override void Render(PostProcessRenderContext context)
 		{
 			var sheet = context.propertySheets.Get(shader);
-			var cam = context.camera;
 			var dataBlock = sheet.properties;
 			// Sets the screen-to-view and view-to-world matrices so the shader can rebuild view
 			// rays for each pixel.
-			PostEffectUtilities.SetViewMatrices(cam, sheet.properties);
+			PostEffectUtilities.SetViewMatrices(context.camera, dataBlock);
 			dataBlock.SetVector(Params, new Vector4(settings.intensity, settings.blend, 0, 0));
 
 			Vector3 lightDir = Fog.LightDirection;
@@ -107,8 +106,7 @@ namespace SCPE
 				PostEffectUtilities.debugAmbientColorFinal = ambientColor;
 			}
 			// Alpha is fixed at 1, giving the influence half of _AmbientColorAndInfluence.
-			Color ambientColorFinal = new(ambientColor.r, ambientColor.g, ambientColor.b, 1);
-			dataBlock.SetColor("_AmbientColorAndInfluence", ambientColorFinal);
+			dataBlock.SetColor("_AmbientColorAndInfluence", new Color(ambientColor.r, ambientColor.g, ambientColor.b, 1));
 
 			RuntimeUtilities.BlitFullscreenTriangle(context.command, context.source, context.destination,
 				sheet, 0);
