@@ -9,8 +9,5 @@ namespace SCPE
     /// </summary>
     public class PostProcessEffectSettings : UnityEngine.Rendering.PostProcessing.PostProcessEffectSettings
     {
-        public PostProcessEffectSettings()
-        {
-        }
     }
 }
